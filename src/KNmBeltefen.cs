@@ -1,0 +1,597 @@
+using Midas;
+using System;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using KactusDiscovery;
+
+namespace KNmBeltefenBD
+{
+    /// <summary>
+    /// COM clients reach this class through an AutoDual interface, so the order of public members
+    /// fixes the dispatch layout that early-bound callers compile against.
+    /// </summary>
+    [Guid("3E140087-4DFE-4C63-9D56-88BD8BE4CEF8"), ProgId("KNmBeltefenBD.KNmBeltefen"), ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual)]
+    public class KNmBeltefen : IKNmBeltefen, IDisposable, IAppServer
+    {
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private ServiceReference.IAppServerWcf com1;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA, g_valueB;
+
+
+
+        public KNmBeltefen()
+        {
+        }
+
+        /// <summary>
+        /// Rebuilds the channel from the stored endpoint values and logs in again with the last
+        /// login payload. It throws only when the login returns 1; a login that itself hits a
+        /// connection or timeout error returns 0 and lets the retry go ahead on the new channel.
+        /// </summary>
+        private void InicializaServer()
+        {
+            // Set_Appserver must have run once before, otherwise both stored values are null and
+            // the channel is built from nulls.
+            Set_Appserver(g_valueA, g_valueB);
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            {
+                throw new COMException(g_Txterror);
+            }
+        }
+
+        /// <summary>
+        /// Stores both values so a later reconnect can rebuild the same channel, then replaces the
+        /// current channel. The previous channel is not closed here.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;            
+            ServiceWrapper<ServiceReference.IAppServerWcf> wrapper = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
+            com1 = wrapper.Channel;
+        }
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+            
+        }
+
+        /// <summary>
+        /// A fault is the server's own error and is not retried. A connection failure or timeout
+        /// triggers one re-login and a single second call, and an error in that second call reaches
+        /// the COM caller unwrapped.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+
+            try
+            {
+                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null reply becomes DBNull, so the COM caller gets a null variant and not an
+                // empty one.
+                if (lo_Obj == null)
+                    return System.DBNull.Value;
+                return lo_Obj;
+
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lo_Obj == null)
+                    return System.DBNull.Value;
+                return lo_Obj;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lo_Obj == null)
+                    return System.DBNull.Value;
+                return lo_Obj;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// COM hands a missing parameter list in as DBNull, and the service contract expects an
+        /// array. Anything that is not already an object array is wrapped as a single element, so
+        /// DBNull arrives as [""].
+        /// </summary>
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+
+            if (CommandText == null)
+                CommandText = "";
+
+            if (Params is DBNull)
+                Params = "";
+
+            object[] Parametros;
+            if (Params is Object[] && !(Params is DBNull))
+            {
+                Parametros = (object[])Params;
+            }
+            else
+            {
+                Parametros = new object[1];
+                Parametros[0] = Params;
+            }
+
+            try
+            {
+                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                // After the call, Params always comes back as an empty string, and any values the
+                // server wrote back into the array are not copied to the caller.
+                Params = "";
+                return lo_Obj;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                Params = "";
+                return lo_Obj;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                Params = "";
+                return lo_Obj;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// Any non-DBNull Data must already be an object array. Otherwise the cast throws before
+        /// the try block and escapes without being turned into a COMException.
+        /// </summary>
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] Parametros;
+
+            if (!(Data is DBNull))
+            {
+                Parametros = (object[])Data;
+            }
+            else
+            {
+                Parametros = new object[1];
+                Parametros[0] = "";
+
+            }
+            try
+            {
+                var lo_Obj = com1.AS_DataRequest(ProviderName, Parametros);
+                return lo_Obj;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                var lo_Obj = com1.AS_DataRequest(ProviderName, Parametros);
+                return lo_Obj;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+
+        }
+
+        public object AS_GetProviderNames()
+        {
+
+            try
+            {
+                var lo_Obj = com1.AS_GetProviderNames();
+                return lo_Obj;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                var lo_Obj = com1.AS_GetProviderNames();
+                return lo_Obj;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                var lo_Obj = com1.AS_GetParams(ProviderName, ref OwnerData);
+                return lo_Obj;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                var lo_Obj = com1.AS_GetParams(ProviderName, ref OwnerData);
+                return lo_Obj;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                var lo_Obj = com1.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return lo_Obj;
+            }
+            catch (FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                var lo_Obj = com1.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return lo_Obj;
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// No retry on any error, so a dropped connection reaches the caller as a COMException
+        /// holding the WCF message.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com1.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the login payload before the call so InicializaServer can replay it after a
+        /// reconnect. A connection error or timeout does not throw: it returns 0 with p_data_out
+        /// set to 0 and the message in p_txtError.
+        /// </summary>
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                g_data_in = p_data_in;
+
+                // The cast throws for anything but an object array, and that surfaces as a
+                // COMException.
+                object[] args = (object[])p_data_in;
+                object[] args1;
+                int x =  com1.ProgramLogin(args, out args1, out p_txtError);
+                p_data_out = args1;
+                return x;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (System.TimeoutException ex)
+            {
+                p_data_out = 0;
+                p_txtError = ex.Message;
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// DBNull input is sent as [""], the same as AS_DataRequest. Connection failures are
+        /// reported and not retried.
+        /// </summary>
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] lo_arreglo;
+            if (pDataIN is System.DBNull)
+            {
+                lo_arreglo = new object[1];
+                lo_arreglo[0] = "";
+            }
+            else
+            {
+                lo_arreglo = (object[])pDataIN;
+            }
+            try
+            {
+                object[] args1;
+                int x = com1.Generic(lo_arreglo, out args1);
+                pDataOUT = args1;
+                return x;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName  + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Connection failures here and in the methods below are reported with the inactivity
+        /// message and are never retried.
+        /// </summary>
+        public DateTime BuscarFechaServidor()
+        {
+
+            try
+            {
+                var lo_fecha = this.com1.BuscarFechaServidor();
+                return lo_fecha;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+
+
+            try
+            {
+                this.com1.ActualizarSalidas(pStCodProg);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] args1;
+                
+                object[] args = (object[])pArrPrograma;
+                this.com1.BuscarPathProgramaArreglo(args, pStParams, pStTipUsua, pStCodUsua,  out args1);
+                pDataOUT = args1;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] args = (object[])pDataIN;
+                int x =  this.com1.GenerarRMT(args);
+                return x;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] lo_Arreglo = (object[])pDataIN;
+                this.com1.AsignaEmpresa(lo_Arreglo);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Connection failures and timeouts get one re-login and a single retry. A SQL statement
+        /// that ran on the server before the failure can therefore run twice.
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] args = (object[])pDataIN;
+                object[] args1;
+                int x =  this.com1.EjecutarSQL(args, out args1, out pStError);
+                pDataOUT = args1;
+                return x; 
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException)
+            {
+                InicializaServer();
+                object[] args = (object[])pDataIN;
+                object[] args1;
+                int x =  this.com1.EjecutarSQL(args, out args1, out pStError);
+                pDataOUT = args1;
+                return x;
+            }
+            catch (System.TimeoutException)
+            {
+                InicializaServer();
+                object[] args = (object[])pDataIN;
+                object[] args1;
+                int x = this.com1.EjecutarSQL(args, out args1, out pStError);
+                pDataOUT = args1;
+                return x;
+            }
+            catch (System.Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+
+
+        /// <summary>
+        /// A faulted WCF channel throws on Close, so it has to be aborted instead.
+        /// </summary>
+        public void Dispose()
+        {
+            if (com1 != null)
+            {
+                if (((IClientChannel)com1).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)com1).Abort();
+                }
+                else 
+                {
+                    ((IClientChannel)com1).Close();
+                }
+            }
+        }
+    }
+}
