@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using AppServer;
-using KNmBeltefenBD;
 using Xunit;
 
 namespace KNmBeltefenBD.Tests
