@@ -115,6 +115,11 @@ namespace AppServer
             {
                 // Detener closed the connection.
             }
+            finally
+            {
+                lock (conexiones)
+                    conexiones.Remove(cliente);
+            }
         }
 
         private static int LeerTamano(Stream red)
