@@ -28,8 +28,8 @@ namespace KNmBeltefenBD
 
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and logs in again with the last
-        /// login payload. It throws only when the login returns 1; a login that itself hits a
-        /// connection or timeout error returns 0 and lets the retry go ahead on the new channel.
+        /// login payload. It throws when the login returns 1, which it also does when the login
+        /// itself hits a connection or timeout error.
         /// </summary>
         private void InicializaServer()
         {
@@ -44,12 +44,14 @@ namespace KNmBeltefenBD
 
         /// <summary>
         /// Stores both values so a later reconnect can rebuild the same channel, then replaces the
-        /// current channel. The previous channel is not closed here.
+        /// current channel. The previous channel is aborted, as it may have faulted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;            
+            if (com1 != null)
+                ((IClientChannel)com1).Abort();
             ServiceWrapper<ServiceReference.IAppServerWcf> wrapper = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
             com1 = wrapper.Channel;
         }
@@ -59,9 +61,9 @@ namespace KNmBeltefenBD
         }
 
         /// <summary>
-        /// A fault is the server's own error and is not retried. A connection failure or timeout
-        /// triggers one re-login and a single second call, and an error in that second call reaches
-        /// the COM caller unwrapped.
+        /// A fault is the server's own error and is not retried. A connection failure triggers one
+        /// re-login and a single second call, and an error in that second call reaches the COM
+        /// caller unwrapped. A timeout is reported, as the updates may already have been applied.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -88,13 +90,9 @@ namespace KNmBeltefenBD
                     return System.DBNull.Value;
                 return lo_Obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lo_Obj == null)
-                    return System.DBNull.Value;
-                return lo_Obj;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -316,7 +314,7 @@ namespace KNmBeltefenBD
 
         /// <summary>
         /// Keeps the login payload before the call so InicializaServer can replay it after a
-        /// reconnect. A connection error or timeout does not throw: it returns 0 with p_data_out
+        /// reconnect. A connection error or timeout does not throw: it returns 1 with p_data_out
         /// set to 0 and the message in p_txtError.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -341,13 +339,13 @@ namespace KNmBeltefenBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -533,8 +531,8 @@ namespace KNmBeltefenBD
         }
 
         /// <summary>
-        /// Connection failures and timeouts get one re-login and a single retry. A SQL statement
-        /// that ran on the server before the failure can therefore run twice.
+        /// Connection failures get one re-login and a single retry. A timeout is reported and not
+        /// retried, as the statement may already have run on the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -559,14 +557,9 @@ namespace KNmBeltefenBD
                 pDataOUT = args1;
                 return x;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] args = (object[])pDataIN;
-                object[] args1;
-                int x = this.com1.EjecutarSQL(args, out args1, out pStError);
-                pDataOUT = args1;
-                return x;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using Xunit;
 
@@ -37,6 +39,13 @@ namespace KNmBeltefenBD.Tests
             parametros.CopyTo(entrada, 1);
             Assert.Equal(0, cliente.EjecutarSQL(entrada, out object filas, out _));
             return (object[])filas;
+        }
+
+        /// <summary>Has the server's replies come after the client's operation timeout.</summary>
+        private void Lento()
+        {
+            ((IContextChannel)typeof(KNmBeltefen).GetField("com1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            servidor.Demora = TimeSpan.FromSeconds(2);
         }
 
         private object[] Registros(string proveedor)
@@ -89,6 +98,9 @@ namespace KNmBeltefenBD.Tests
             object[] filas = Registros("EMPLEADOS");
             Assert.Equal(new object[] { 1L, "Ana Gomez", "Gerente" }, (object[])filas[0]);
             Assert.Equal(new object[] { 4L, "Rosa Diaz", "Auxiliar" }, (object[])filas[3]);
+
+            Lento();
+            Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("EMPLEADOS", delta, 0, out _, ref dueno));
         }
 
         [Fact]
@@ -103,6 +115,12 @@ namespace KNmBeltefenBD.Tests
 
             Assert.Equal(2, cliente.Generic(new object[] { "select CODIGO from EMPLEADOS where CODIGO > @p1", 1 }, out object filas));
             Assert.Equal(new object[] { 3L }, (object[])((object[])filas)[1]);
+
+            // A statement whose reply times out has run, so it is reported and not run again.
+            Lento();
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "insert into RMT (DATOS) values ('x')" }, out _, out _));
+            servidor.Demora = TimeSpan.Zero;
+            Assert.Equal(new object[] { 1L }, (object[])Sql("select count(*) from RMT where DATOS = 'x'")[0]);
         }
 
         [Fact]
@@ -163,10 +181,10 @@ namespace KNmBeltefenBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_sin_servidor_da_0_y_el_mensaje()
+        public void ProgramLogin_sin_servidor_da_1_y_el_mensaje()
         {
             servidor.Detener();
-            Assert.Equal(0, cliente.ProgramLogin(new object[] { "ADMIN", "secreto" }, out object datos, out string error));
+            Assert.Equal(1, cliente.ProgramLogin(new object[] { "ADMIN", "secreto" }, out object datos, out string error));
             Assert.Equal(0, datos);
             Assert.NotEmpty(error);
         }

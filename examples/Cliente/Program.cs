@@ -18,7 +18,6 @@ namespace Cliente
                     Console.WriteLine(error);
                     return 1;
                 }
-                // With no server the login returns 0 and no user data; the next call reports the error.
                 Console.WriteLine("Usuario: " + (datos is object[] usuario ? string.Join(", ", usuario) : datos));
                 Console.WriteLine("Fecha del servidor: " + servidor.BuscarFechaServidor());
                 Console.WriteLine("Proveedores: " + servidor.AS_GetProviderNames());

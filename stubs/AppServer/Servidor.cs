@@ -39,6 +39,9 @@ namespace AppServer
         /// <summary>The port it listens on; a port of 0 becomes the free port that Iniciar takes.</summary>
         public int Puerto { get; private set; }
 
+        /// <summary>How long each reply waits, once its operation has run, before it is sent.</summary>
+        public TimeSpan Demora { get; set; }
+
         public void Iniciar()
         {
             escucha = new TcpListener(IPAddress.Loopback, Puerto);
@@ -98,6 +101,7 @@ namespace AppServer
                             case 0x06:                                       // sized envelope
                                 Message pedido = encoder.ReadMessage(new ArraySegment<byte>(Leer(red, LeerTamano(red))), buffers);
                                 ArraySegment<byte> respuesta = encoder.WriteMessage(Responder(pedido, servicio), int.MaxValue, buffers);
+                                Thread.Sleep(Demora);
                                 red.WriteByte(0x06);
                                 uint n = (uint)respuesta.Count;
                                 for (; n >= 0x80; n >>= 7)
