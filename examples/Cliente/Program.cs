@@ -18,7 +18,7 @@ namespace Cliente
                     Console.WriteLine(error);
                     return 1;
                 }
-                Console.WriteLine("Usuario: " + (datos is object[] usuario ? string.Join(", ", usuario) : datos));
+                Console.WriteLine("Usuario: " + string.Join(", ", (object[])datos));
                 Console.WriteLine("Fecha del servidor: " + servidor.BuscarFechaServidor());
                 Console.WriteLine("Proveedores: " + servidor.AS_GetProviderNames());
                 if (args.Length > 4)
