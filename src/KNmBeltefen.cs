@@ -14,7 +14,7 @@ namespace KNmBeltefenBD
     public class KNmBeltefen : IKNmBeltefen, IDisposable, IAppServer
     {
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        private ServiceReference.IAppServerWcf com1;
+        private ServiceReference.IAppServerWcf appServer;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
@@ -50,10 +50,10 @@ namespace KNmBeltefenBD
         {
             g_valueA = valueA;
             g_valueB = valueB;            
-            if (com1 != null)
-                ((IClientChannel)com1).Abort();
+            if (appServer != null)
+                ((IClientChannel)appServer).Abort();
             ServiceWrapper<ServiceReference.IAppServerWcf> wrapper = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB);
-            com1 = wrapper.Channel;
+            appServer = wrapper.Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
@@ -70,7 +70,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Object lo_Obj = appServer.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null reply becomes DBNull, so the COM caller gets a null variant and not an
                 // empty one.
                 if (lo_Obj == null)
@@ -85,7 +85,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                Object lo_Obj = com1.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Object lo_Obj = appServer.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (lo_Obj == null)
                     return System.DBNull.Value;
                 return lo_Obj;
@@ -127,7 +127,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                Object lo_Obj = appServer.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 // After the call, Params always comes back as an empty string, and any values the
                 // server wrote back into the array are not copied to the caller.
                 Params = "";
@@ -140,14 +140,14 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                Object lo_Obj = appServer.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
                 return lo_Obj;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                Object lo_Obj = com1.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
+                Object lo_Obj = appServer.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parametros, ref OwnerData);
                 Params = "";
                 return lo_Obj;
             }
@@ -178,7 +178,7 @@ namespace KNmBeltefenBD
             }
             try
             {
-                var lo_Obj = com1.AS_DataRequest(ProviderName, Parametros);
+                var lo_Obj = appServer.AS_DataRequest(ProviderName, Parametros);
                 return lo_Obj;
             }
             catch (FaultException ex)
@@ -188,7 +188,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = com1.AS_DataRequest(ProviderName, Parametros);
+                var lo_Obj = appServer.AS_DataRequest(ProviderName, Parametros);
                 return lo_Obj;
             }
             catch (TimeoutException ex)
@@ -207,7 +207,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                var lo_Obj = com1.AS_GetProviderNames();
+                var lo_Obj = appServer.AS_GetProviderNames();
                 return lo_Obj;
             }
             catch (FaultException ex)
@@ -217,7 +217,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = com1.AS_GetProviderNames();
+                var lo_Obj = appServer.AS_GetProviderNames();
                 return lo_Obj;
             }
             catch (TimeoutException ex)
@@ -234,7 +234,7 @@ namespace KNmBeltefenBD
         {
             try
             {
-                var lo_Obj = com1.AS_GetParams(ProviderName, ref OwnerData);
+                var lo_Obj = appServer.AS_GetParams(ProviderName, ref OwnerData);
                 return lo_Obj;
             }
             catch (FaultException ex)
@@ -244,7 +244,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = com1.AS_GetParams(ProviderName, ref OwnerData);
+                var lo_Obj = appServer.AS_GetParams(ProviderName, ref OwnerData);
                 return lo_Obj;
             }
             catch (TimeoutException ex)
@@ -261,7 +261,7 @@ namespace KNmBeltefenBD
         {
             try
             {
-                var lo_Obj = com1.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                var lo_Obj = appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
                 return lo_Obj;
             }
             catch (FaultException ex)
@@ -271,7 +271,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = com1.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                var lo_Obj = appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
                 return lo_Obj;
             }
             catch (TimeoutException ex)
@@ -292,7 +292,7 @@ namespace KNmBeltefenBD
         {
             try
             {
-                com1.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                appServer.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -327,7 +327,7 @@ namespace KNmBeltefenBD
                 // COMException.
                 object[] args = (object[])p_data_in;
                 object[] args1;
-                int x =  com1.ProgramLogin(args, out args1, out p_txtError);
+                int x =  appServer.ProgramLogin(args, out args1, out p_txtError);
                 p_data_out = args1;
                 return x;
             }
@@ -373,7 +373,7 @@ namespace KNmBeltefenBD
             try
             {
                 object[] args1;
-                int x = com1.Generic(lo_arreglo, out args1);
+                int x = appServer.Generic(lo_arreglo, out args1);
                 pDataOUT = args1;
                 return x;
             }
@@ -404,7 +404,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                var lo_fecha = this.com1.BuscarFechaServidor();
+                var lo_fecha = this.appServer.BuscarFechaServidor();
                 return lo_fecha;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -431,7 +431,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                this.com1.ActualizarSalidas(pStCodProg);
+                this.appServer.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -458,7 +458,7 @@ namespace KNmBeltefenBD
                 object[] args1;
                 
                 object[] args = (object[])pArrPrograma;
-                this.com1.BuscarPathProgramaArreglo(args, pStParams, pStTipUsua, pStCodUsua,  out args1);
+                this.appServer.BuscarPathProgramaArreglo(args, pStParams, pStTipUsua, pStCodUsua,  out args1);
                 pDataOUT = args1;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -484,7 +484,7 @@ namespace KNmBeltefenBD
             try
             {
                 object[] args = (object[])pDataIN;
-                int x =  this.com1.GenerarRMT(args);
+                int x =  this.appServer.GenerarRMT(args);
                 return x;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -510,7 +510,7 @@ namespace KNmBeltefenBD
             try
             {
                 object[] lo_Arreglo = (object[])pDataIN;
-                this.com1.AsignaEmpresa(lo_Arreglo);
+                this.appServer.AsignaEmpresa(lo_Arreglo);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -540,7 +540,7 @@ namespace KNmBeltefenBD
             {
                 object[] args = (object[])pDataIN;
                 object[] args1;
-                int x =  this.com1.EjecutarSQL(args, out args1, out pStError);
+                int x =  this.appServer.EjecutarSQL(args, out args1, out pStError);
                 pDataOUT = args1;
                 return x; 
             }
@@ -553,7 +553,7 @@ namespace KNmBeltefenBD
                 InicializaServer();
                 object[] args = (object[])pDataIN;
                 object[] args1;
-                int x =  this.com1.EjecutarSQL(args, out args1, out pStError);
+                int x =  this.appServer.EjecutarSQL(args, out args1, out pStError);
                 pDataOUT = args1;
                 return x;
             }
@@ -574,15 +574,15 @@ namespace KNmBeltefenBD
         /// </summary>
         public void Dispose()
         {
-            if (com1 != null)
+            if (appServer != null)
             {
-                if (((IClientChannel)com1).State == CommunicationState.Faulted)
+                if (((IClientChannel)appServer).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)com1).Abort();
+                    ((IClientChannel)appServer).Abort();
                 }
                 else 
                 {
-                    ((IClientChannel)com1).Close();
+                    ((IClientChannel)appServer).Close();
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace KNmBeltefenBD.Tests
         /// <summary>Has the server's replies come after the client's operation timeout.</summary>
         private void Lento()
         {
-            ((IContextChannel)typeof(KNmBeltefen).GetField("com1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
+            ((IContextChannel)typeof(KNmBeltefen).GetField("appServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromSeconds(1);
             servidor.Demora = TimeSpan.FromSeconds(2);
         }
 
