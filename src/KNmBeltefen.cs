@@ -178,8 +178,7 @@ namespace KNmBeltefenBD
             }
             try
             {
-                var lo_Obj = appServer.AS_DataRequest(ProviderName, Parametros);
-                return lo_Obj;
+                return appServer.AS_DataRequest(ProviderName, Parametros);
             }
             catch (FaultException ex)
             {
@@ -188,8 +187,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = appServer.AS_DataRequest(ProviderName, Parametros);
-                return lo_Obj;
+                return appServer.AS_DataRequest(ProviderName, Parametros);
             }
             catch (TimeoutException ex)
             {
@@ -207,8 +205,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                var lo_Obj = appServer.AS_GetProviderNames();
-                return lo_Obj;
+                return appServer.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -217,8 +214,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = appServer.AS_GetProviderNames();
-                return lo_Obj;
+                return appServer.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -234,8 +230,7 @@ namespace KNmBeltefenBD
         {
             try
             {
-                var lo_Obj = appServer.AS_GetParams(ProviderName, ref OwnerData);
-                return lo_Obj;
+                return appServer.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -244,8 +239,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = appServer.AS_GetParams(ProviderName, ref OwnerData);
-                return lo_Obj;
+                return appServer.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -261,8 +255,7 @@ namespace KNmBeltefenBD
         {
             try
             {
-                var lo_Obj = appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return lo_Obj;
+                return appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -271,8 +264,7 @@ namespace KNmBeltefenBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var lo_Obj = appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return lo_Obj;
+                return appServer.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -404,8 +396,7 @@ namespace KNmBeltefenBD
 
             try
             {
-                var lo_fecha = this.appServer.BuscarFechaServidor();
-                return lo_fecha;
+                return this.appServer.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -484,8 +475,7 @@ namespace KNmBeltefenBD
             try
             {
                 object[] args = (object[])pDataIN;
-                int x =  this.appServer.GenerarRMT(args);
-                return x;
+                return this.appServer.GenerarRMT(args);
             }
             catch (System.ServiceModel.FaultException ex)
             {
