@@ -115,7 +115,7 @@ namespace KNmBeltefenBD
                 Params = "";
 
             object[] Parametros;
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is Object[])
             {
                 Parametros = (object[])Params;
             }
